@@ -80,7 +80,7 @@ public static class Game {
 	static void LevelScene () {
 		Manager ();
 		var dolley = Make ("Camera Dolley").AddComponent<CameraDolley> ();
-		dolley.velocity = 0.1f;
+		dolley.velocity = 0.15f;
 		var view = dolley.transform;
 		Make ("Main Camera", 0, 30, 0, view).AddComponent<Camera> ();
 		Make ("Shredder", 0, 0, 70, view, 0, 30).AddComponent<Shredder> ();
@@ -100,14 +100,14 @@ public static class Game {
 		bullet.AddComponent<Rigidbody> ();
 		bullet.AddComponent<FriendlyFire> ();
 		bullet.SetActive (false);
-		var ship = Make ("Player", 0, 0, -12, null, 8, 1);
+		var ship = Make ("Player", 0, 0, -12, null, 8, 0.5f);
 		ship.tag = "Player1";
 		var controller = ship.AddComponent<PlayerController> ();
 		controller.projectile = bullet;
 		controller.gunoffset = 0.5f;
-		controller.speed = 15;
+		controller.speed = 20;
 
-		var missile = Make ("Missile", layer: 9, radius: 0.5f);
+		var missile = Make ("Missile", layer: 9, radius: 0.25f);
 		missile.AddComponent<EnemyFire> ().speed = 0.5f;
 		missile.SetActive (false);
 		var plane = Make ("Enemy Plane", layer: 9, radius: 2);
@@ -128,7 +128,7 @@ public static class Game {
 			bottom.planes[i].AddComponent<Rigidbody> ();
 			bottom.planes[i].SetActive (false);
 		}
-		Make ("Target", 11, 0, 2, view, 9, 1).AddComponent<testshotdown> ().enemyBullet = missile;
+		Make ("Target", 11, 0, 16, view, 9, 1).AddComponent<testshotdown> ().enemyBullet = missile;
 	}
 
 	static void SummaryScene () {

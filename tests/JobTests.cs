@@ -46,7 +46,7 @@ public class JobTests {
 		var ship = Ship;
 		var dolley = GameObject.Find ("Camera Dolley").transform;
 		Run (6, KeyCode.RightArrow);
-		Assert.Equal (1.5, ship.position.x, 3);
+		Assert.Equal (2, ship.position.x, 3);
 		Run (60, KeyCode.RightArrow);
 		Assert.Equal (12.32, ship.position.x, 2);
 		Run (120, KeyCode.LeftArrow);
@@ -62,7 +62,7 @@ public class JobTests {
 		Play ("cameratest");
 		Run (60, KeyCode.RightArrow);
 		float x = Ship.position.x;
-		var shield = Rock (Ship.position + new Vector3 (-0.5f, 0, 14), 9, "Bullet");
+		var shield = Rock (Ship.position + new Vector3 (-0.5f, 0, 30), 9, "Bullet");
 		Run (2, KeyCode.Space);
 		var bullets = Object.FindObjectsOfType<FriendlyFire> ();
 		Assert.Equal (new[] { x - 0.5f, x + 0.5f }, bullets.Select (b => b.transform.position.x));
@@ -98,7 +98,7 @@ public class JobTests {
 		Assert.Equal (0, ScoreKeeper.score);
 		var dolley = GameObject.Find ("Camera Dolley").transform;
 		Run (120);
-		Assert.Equal (12, dolley.position.z, 3);
+		Assert.Equal (18, dolley.position.z, 3);
 		Assert.Equal ("2", Find<timer> ().GetComponent<Text> ().text);
 		Find<ScoreKeeper> ().Score (300);
 		Assert.Equal ("Score: 300", GuiText);
