@@ -10,9 +10,9 @@ using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
 
-// The game's jobs, played in the example's scenes with keys, clicks and frames.
-public class JobTests {
-	static JobTests () {
+// The game, played in the example's scenes with keys, clicks and frames.
+public class GameTests {
+	static GameTests () {
 		Game.Scenes ();
 		Console.SetError (TextWriter.Null);
 	}
@@ -68,7 +68,7 @@ public class JobTests {
 		Assert.Equal (new[] { x - 0.5f, x + 0.5f }, bullets.Select (b => b.transform.position.x));
 		float z = bullets[0].transform.position.z;
 		Run (1, KeyCode.Space);
-		Assert.Equal (2 + 5 / 60f, bullets[0].transform.position.z - z, 3);
+		Assert.Equal (2 + 5 * Game.step, bullets[0].transform.position.z - z, 3);
 		Run (20, KeyCode.Space);
 		Assert.Equal (4, Object.FindObjectsOfType<FriendlyFire> ().Length);
 		Assert.Null (Find<testshotdown> ());
