@@ -122,8 +122,8 @@ public static class Game {
 		for (int x = -8; x <= 8; x += 4) Make ("Position", x, 0, 8, spawner.transform).AddComponent<Position> ();
 
 		var bottom = Make ("Bottom Spawn").AddComponent<BottomSpawn> ();
-		for (int i = 0; i < 7; i++) bottom.columns[i] = Make ("Column", 4 * i - 12, 0, -15, bottom.transform).transform;
-		for (int i = 0; i < 2; i++) {
+		for (int i = 0; i < bottom.columns.Length; i++) bottom.columns[i] = Make ("Column", 4 * i - 12, 0, -15, bottom.transform).transform;
+		for (int i = 0; i < bottom.planes.Length; i++) {
 			bottom.planes[i] = Make ("Plane " + i);
 			bottom.planes[i].AddComponent<Rigidbody> ();
 			bottom.planes[i].SetActive (false);
